@@ -131,7 +131,7 @@ namespace TameableAnimalsImpactfulSkillsFix
             if (__instance != null && attacker != null)
             {
                 var c = __instance.GetComponent<Character>();
-                if (c != null && !c.IsTamed()) _attacked.GetOrCreateValue(c)[0] = UnityEngine.Time.time;
+                if (c != null && !c.IsTamed()) _attacked.GetValue(c, k => new float[1])[0] = UnityEngine.Time.time;
             }
         }
 
