@@ -82,10 +82,10 @@ namespace TameableAnimalsImpactfulSkillsFix
                 _translate = AccessTools.Method(locMgr, "TryTranslate", new[] { typeof(string) });
             }
 
-            // Priority 200 is below Harmony's default of 400, so this postfix runs after postfixes
+            // Priority.Low (200) is below Harmony's default of 400, so this postfix runs after postfixes
             // of normal priority.
             h.Patch(AccessTools.Method(typeof(Tameable), "UseItem"),
-                postfix: new HarmonyMethod(typeof(CompatibilityPlugin), nameof(HandFeedPostfix)) { priority = 200 });
+                postfix: new HarmonyMethod(typeof(CompatibilityPlugin), nameof(HandFeedPostfix)) { priority = Priority.Low });
 
             h.Patch(AccessTools.Method(_taType, "IsThreat", new[] { typeof(Character) }),
                 postfix: new HarmonyMethod(typeof(CompatibilityPlugin), nameof(CalmPostfix)));
