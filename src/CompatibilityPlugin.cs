@@ -36,19 +36,19 @@ namespace TameableAnimalsImpactfulSkillsFix
 
         private void Start()
         {
-            var h = new Harmony("ZalleDex.TameableAnimalsImpactfulSkillsFix");
+            var harmony = new Harmony("ZalleDex.TameableAnimalsImpactfulSkillsFix");
 
             _taType = AccessTools.TypeByName("TameableAnimals.TameableAnimal");
-            var taPatches = AccessTools.TypeByName("ImpactfulSkills.patches.AnimalTaming");
-            var aw = AccessTools.TypeByName("ImpactfulSkills.patches.AnimalWhisper");
-            var vc = AccessTools.TypeByName("ImpactfulSkills.ValConfig");
+            var tamingPatches = AccessTools.TypeByName("ImpactfulSkills.patches.AnimalTaming");
+            var animalWhisper = AccessTools.TypeByName("ImpactfulSkills.patches.AnimalWhisper");
+            var valConfig = AccessTools.TypeByName("ImpactfulSkills.ValConfig");
             var skillCaps = AccessTools.TypeByName("ImpactfulSkills.SkillCaps");
             var locMgr = AccessTools.TypeByName("Jotunn.Managers.LocalizationManager");
 
             // The four required types come from soft dependencies, so if any is missing the plugin
             // returns without patching or logging; SkillCaps and the localization manager are
             // optional.
-            if (_taType == null || taPatches == null || aw == null || vc == null) return;
+            if (_taType == null || tamingPatches == null || animalWhisper == null || valConfig == null) return;
 
             _dropsField = AccessTools.Field(typeof(ItemDrop), "s_instances");
             _usesAnimalAI = AccessTools.Property(_taType, "UsesAnimalAI");
@@ -57,21 +57,21 @@ namespace TameableAnimalsImpactfulSkillsFix
             _tameField = AccessTools.Field(_taType, "m_tameable");
             _getFoods = AccessTools.Method(_taType, "GetFoodSharedNames");
 
-            _handFeedEnabled = AccessTools.Property(taPatches, "HandFeedingEnabled");
-            _calmEnabled = AccessTools.Property(taPatches, "CalmEnabled");
-            _cdLeft = AccessTools.Method(taPatches, "HandFeedCooldownLeft");
-            _pubLvl = AccessTools.Method(taPatches, "PublishedLevel");
-            _skillField = AccessTools.Field(aw, "AnimalHandling");
+            _handFeedEnabled = AccessTools.Property(tamingPatches, "HandFeedingEnabled");
+            _calmEnabled = AccessTools.Property(tamingPatches, "CalmEnabled");
+            _cdLeft = AccessTools.Method(tamingPatches, "HandFeedCooldownLeft");
+            _pubLvl = AccessTools.Method(tamingPatches, "PublishedLevel");
+            _skillField = AccessTools.Field(animalWhisper, "AnimalHandling");
 
-            _calmLvl = AccessTools.Field(vc, "TamingCalmLevel");
-            _calmCd = AccessTools.Field(vc, "TamingCalmAttackedCooldown");
-            _past100Field = AccessTools.Field(vc, "AnimalHandlingBonusesPastLevel100");
+            _calmLvl = AccessTools.Field(valConfig, "TamingCalmLevel");
+            _calmCd = AccessTools.Field(valConfig, "TamingCalmAttackedCooldown");
+            _past100Field = AccessTools.Field(valConfig, "AnimalHandlingBonusesPastLevel100");
             // Both a field and a property are looked up under one name; the hand-feed code prefers
             // the field when it exists.
-            _past100Prop = AccessTools.Property(vc, "AnimalHandlingBonusesPastLevel100");
-            _minPct = AccessTools.Field(vc, "TamingHandFeedMinPercent");
-            _maxPct = AccessTools.Field(vc, "TamingHandFeedMaxPercent");
-            _xpField = AccessTools.Field(vc, "TamingHandFeedXP");
+            _past100Prop = AccessTools.Property(valConfig, "AnimalHandlingBonusesPastLevel100");
+            _minPct = AccessTools.Field(valConfig, "TamingHandFeedMinPercent");
+            _maxPct = AccessTools.Field(valConfig, "TamingHandFeedMaxPercent");
+            _xpField = AccessTools.Field(valConfig, "TamingHandFeedXP");
 
             if (skillCaps != null)
                 _bonusFactor = AccessTools.Method(skillCaps, "GetBonusSkillFactor");
@@ -84,13 +84,13 @@ namespace TameableAnimalsImpactfulSkillsFix
 
             // Priority.Low (200) is below Harmony's default of 400, so this postfix runs after postfixes
             // of normal priority.
-            h.Patch(AccessTools.Method(typeof(Tameable), "UseItem"),
+            harmony.Patch(AccessTools.Method(typeof(Tameable), "UseItem"),
                 postfix: new HarmonyMethod(typeof(CompatibilityPlugin), nameof(HandFeedPostfix)) { priority = Priority.Low });
 
-            h.Patch(AccessTools.Method(_taType, "IsThreat", new[] { typeof(Character) }),
+            harmony.Patch(AccessTools.Method(_taType, "IsThreat", new[] { typeof(Character) }),
                 postfix: new HarmonyMethod(typeof(CompatibilityPlugin), nameof(CalmPostfix)));
 
-            h.Patch(AccessTools.Method(typeof(AnimalAI), "OnDamaged"),
+            harmony.Patch(AccessTools.Method(typeof(AnimalAI), "OnDamaged"),
                 postfix: new HarmonyMethod(typeof(CompatibilityPlugin), nameof(DamagedPostfix)));
 
             Logger.LogInfo("TameableAnimals <-> ImpactfulSkills Hand-Feeding & Calm patches active!");
